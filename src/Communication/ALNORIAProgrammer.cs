@@ -110,10 +110,10 @@ namespace ALNORIA.Communication {
                 port.Purge(FTDIPurgeMode.PurgeBoth);
             }
             else if (purgeRx) {
-                port.Purge(FTDIPurgeMode.PurgeTx);
+                port.Purge(FTDIPurgeMode.PurgeRx);
             }
             else if (purgeTx) {
-                port.Purge(FTDIPurgeMode.PurgeRx);
+                port.Purge(FTDIPurgeMode.PurgeTx);
             }
         }
 
