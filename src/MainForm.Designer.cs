@@ -293,10 +293,6 @@ namespace ALNORIA
             // 
             this.statusLabel.Name = "statusLabel";
             // 
-            // openFirmwareDialog
-            // 
-            this.openFirmwareDialog.Filter = "Firmware files (*.bin)|*.bin|All files (*.*)|*.*";
-            // 
             // busWorker
             // 
             this.busWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(this.busWorker_DoWork);
