@@ -242,6 +242,7 @@ namespace ALNORIA
             {
                 row.DefaultCellStyle.BackColor = _Firmware != null && _Firmware.IsCompatible((ALNORIADevice)row.DataBoundItem) ? Color.PaleGreen : Color.Empty;
             }
+            gridDevices.Invalidate();
         }
 
         private void buttonUpdate_Click(object sender, EventArgs e)

@@ -1,7 +1,7 @@
 /*
  * Stand-in for the FTDI D2XX driver (FTD2XX.DLL), the ALNORIA programmer (USB adapter) and the
  * ALNORIA devices on its bus. It is not the vendor's driver and talks to no hardware: it models the
- * bus as ../shared/PROTOCOL.md describes it, from the callers in src/.
+ * bus from the callers in src/.
  *
  * Build:  gcc -shared -fPIC -o stubs/libftd2xx_stub.so stubs/ftd2xx_stub.c -ldl -lpthread
  * Use:    LD_PRELOAD=<path>/libftd2xx_stub.so ALNORIA_BUS_FILE=<bus file> mono ALNORIA.exe
