@@ -456,20 +456,23 @@ namespace ALNORIA.Communication.FTDI
 
             public void Close()
             {
-                // Guarded by IsOpen, so repeated calls from the monitor, the finalizer and user
-                // code close the handle and raise Closed only once.
-                if (IsOpen)
+                // Guarded by IsOpen under a lock on the port list, so repeated calls from the
+                // monitor, the finalizer and user code close the handle and raise Closed only once.
+                lock (Lib.openPorts)
                 {
-                    ConnectionMonitor.Dispose();
-                    if (ftHandle != IntPtr.Zero)
+                    if (IsOpen)
                     {
-                        Lib.FT_Close(ftHandle);
+                        ConnectionMonitor.Dispose();
+                        if (ftHandle != IntPtr.Zero)
+                        {
+                            Lib.FT_Close(ftHandle);
+                        }
+                        // The handle is zeroed whatever FT_Close returns, so the port counts as
+                        // closed even if the driver reports an error.
+                        ftHandle = IntPtr.Zero;
+                        Lib.openPorts.Remove(this);
+                        OnClose();
                     }
-                    // The handle is zeroed whatever FT_Close returns, so the port counts as closed
-                    // even if the driver reports an error.
-                    ftHandle = IntPtr.Zero;
-                    Lib.openPorts.Remove(this);
-                    OnClose();
                 }
             }
 
@@ -597,8 +600,8 @@ namespace ALNORIA.Communication.FTDI
                     // earlier device in the reused buffers never reach the result. The driver must
                     // write a NUL inside the buffer, because IndexOf returning -1 would make
                     // Substring throw.
-                    devices[i].SerialNumber = devices[i].SerialNumber.Substring(0, devices[i].SerialNumber.IndexOf("\0"));
-                    devices[i].Description = devices[i].Description.Substring(0, devices[i].Description.IndexOf("\0"));
+                    devices[i].SerialNumber = devices[i].SerialNumber.Substring(0, devices[i].SerialNumber.IndexOf('\0'));
+                    devices[i].Description = devices[i].Description.Substring(0, devices[i].Description.IndexOf('\0'));
                 }
             }
             return devices;
