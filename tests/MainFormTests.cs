@@ -152,6 +152,30 @@ namespace ALNORIA.Tests
         }
 
         [Fact]
+        public void TheIndicatorFadesOutWhenTheWorkStops()
+        {
+            Open();
+            var indicator = Find<ProgressIndicator>("progressIndicator");
+            var watch = Stopwatch.StartNew();
+            indicator.Start();
+            RunUntil(() => watch.ElapsedMilliseconds > 500);
+            indicator.Stop();
+            var fading = Pixels(indicator);
+            indicator.Complete();
+            Assert.NotEqual(Pixels(indicator), fading);
+        }
+
+        private static int[] Pixels(Control control)
+        {
+            using (var bitmap = new Bitmap(control.Width, control.Height))
+            {
+                control.DrawToBitmap(bitmap, new Rectangle(Point.Empty, bitmap.Size));
+                return Enumerable.Range(0, bitmap.Width * bitmap.Height)
+                    .Select(i => bitmap.GetPixel(i % bitmap.Width, i / bitmap.Width).ToArgb()).ToArray();
+            }
+        }
+
+        [Fact]
         public void ScanOfAnEmptyBusSaysSo()
         {
             TestFiles.UseBus("programmer AL000001 0x1011 ALNORIA-Programmer\n");

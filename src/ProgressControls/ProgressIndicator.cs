@@ -30,7 +30,7 @@ namespace ProgressControls
         /// <summary>
         /// ticks for fade effect
         /// </summary>
-        private int _ticksForFade;
+        private int _ticksForFade = 300;
         /// <summary>
         /// remaining ticks in fade effect
         /// </summary>
