@@ -11,7 +11,7 @@ namespace ALNORIA.Communication.FTDI
     /// </summary>
     public class FTDIWrapper
     {
-        #region FTD2Q WinAPI Imports
+        #region FTD2XX WinAPI Imports
         [DllImport("kernel32.dll")]
         private static extern IntPtr LoadLibrary(string dllToLoad);
         [DllImport("kernel32.dll")]
