@@ -71,7 +71,7 @@ namespace ALNORIA
             }
 
             // Check if crc32 checksum is correct. Any number + its checksum should if crc32 equals to zero
-            if (Helpers.Crc32.Calculate(FileContents, (UInt32)0) != 0)
+            if (Helpers.Crc32.Calculate(FileContents, 0) != 0)
             {
                 throw new InvalidFirmwareException();
             }

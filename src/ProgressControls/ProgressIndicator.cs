@@ -388,7 +388,7 @@ namespace ProgressControls
             GraphicsState nGrfxState = e.Graphics.Save();
             // Moving the origin to the centre makes the rotations below turn each circle about the
             // middle of the control.
-            e.Graphics.TranslateTransform((float)Width / (float)2, (float)Height / (float)2);
+            e.Graphics.TranslateTransform((float)Width / 2, (float)Height / 2);
 
 			e.Graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;  
 			e.Graphics.SmoothingMode = SmoothingMode.AntiAlias;  
