@@ -512,8 +512,8 @@ namespace ALNORIA.Communication.FTDI
             {
                 // FT_GetStatus fills all three counters, but only the transmit queue count is
                 // returned.
-                uint rxbytes = 0, txbytes = 0, evevnt = 0;
-                CheckResponse(Lib.FT_GetStatus(ftHandle, ref rxbytes, ref txbytes, ref evevnt));
+                uint rxbytes = 0, txbytes = 0, eventStatus = 0;
+                CheckResponse(Lib.FT_GetStatus(ftHandle, ref rxbytes, ref txbytes, ref eventStatus));
                 return txbytes;
             }
 
